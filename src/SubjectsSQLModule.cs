@@ -64,10 +64,10 @@ using Sage.PL.Subjects.Interfaces.TaxPayer.Services;
 using Sage.PL.Subjects.ViewLayer.Contractors.Views;
 using Sage.PL.Users.Interfaces.Repositories;
 using Sage.PL.Users.Interfaces.Services;
-using Symfonia.Common.Defs;
-using Symfonia.Common.PrismLayer;
-using Symfonia.Common.Subjects.Interfaces;
-using Symfonia.Common.Subjects.UI;
+using Lorvomex.Common.Defs;
+using Lorvomex.Common.PrismLayer;
+using Lorvomex.Common.Subjects.Interfaces;
+using Lorvomex.Common.Subjects.UI;
 
 namespace Sage.PL.Forte.Subjects.Module
 {

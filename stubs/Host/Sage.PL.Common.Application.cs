@@ -1,0 +1,6 @@
+// Stand-in for the ERP host's types (the host is not on these machines).
+using Sage.PL.Common.Interfaces.CardIndex;
+
+namespace Sage.PL.Common.Application;
+
+public class CardIndexNavigator<T> : ICardIndexNavigator<T> { }
