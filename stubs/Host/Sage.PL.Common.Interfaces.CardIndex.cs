@@ -27,6 +27,9 @@ public interface ICardIndexLastViewedItemsRepository
 public interface ICardIndexMenuOperationsRegister
 {
     event EventHandler<MenuOperationsNeededEventArgs> MenuOperationsNeeded;
+
+    // Raises MenuOperationsNeeded for the card index and returns the operations the handlers added.
+    IList<CardIndexMenuOperation> GetMenuOperations(string cardIndexName);
 }
 
 public class MenuOperationsNeededEventArgs : EventArgs

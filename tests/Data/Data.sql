@@ -6,6 +6,7 @@ INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place) VALUES ('BETA', 
 INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place) VALUES ('GAMMA2', 'Gamma Produkcja - magazyn', '6281948218', 'Łódź');
 INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place) VALUES ('ZETA', 'Zeta Nieznana', '9935181904', 'Opole');
 INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place) VALUES ('ETA', 'Eta Błędny NIP', '123', 'Radom');
+INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place) VALUES ('THETA', 'Theta Serwis', '6281948218', 'Lublin');
 INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (1, '93 7865 7975 4323 1948 7574 9118');
 INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (2, '62527601895559797114710497');
 INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (2, '28159013962459571177774121');
@@ -17,3 +18,5 @@ INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (
 INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (5, '28907866661760313721590109');
 INSERT INTO SSCommon.STContactPersons (ContractorId, FirstName, SurName, Telephone, Email) VALUES (1, 'Anna', 'Nowak', '600100200', 'anna@alfa.pl');
 INSERT INTO SSCommon.STContactPersons (ContractorId, FirstName, SurName, Telephone, Email) VALUES (3, 'Jan', 'Kowalski', '600300400', 'jan@gamma.pl');
+INSERT INTO SSCommon.STContractorBankAccounts (ContractorId, AccountNo) VALUES (8, '84656321223307924402685995');
+INSERT INTO SSCommon.STElements (Guid, Name, DictionaryGuid) VALUES ('0A2B3C4D-0000-4000-8000-000000000001', 'Stały klient', '4EFBA075-F67F-427A-BB3A-F98CEAF63101');
