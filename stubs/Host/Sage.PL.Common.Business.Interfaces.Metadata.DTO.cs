@@ -1,8 +1,12 @@
 // Stand-in for the ERP host's types (the host is not on these machines).
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
+using Host.Services;
 using Sage.PL.Common.Metadata.API.DTO;
+using Sage.PL.Forte.Dictionaries.Interfaces.Dto;
 
 namespace Sage.PL.Common.Business.Interfaces.Metadata.DTO;
 
@@ -63,6 +67,7 @@ public class OperationResult
     public IEnumerable<string> Messages { get; }
 }
 
+// Kept in SSCommon.STContractors (Shortcut, Name, Nip, MainAddress.Place, IsActive, MarkerId); the other fields stay in memory.
 public class Contractor
 {
     // Custom fields by visible name.
@@ -92,18 +97,72 @@ public class Contractor
     public DataField<string> Status { get; } = new DataField<string>();
     public DictionaryDataField<int> ContractorKindId { get; } = new DictionaryDataField<int>();
     public DataField<int> CatalogId { get; } = new DataField<int>();
-    public DictionaryDataField<int> MarkerId { get; } = new DictionaryDataField<int>();
+    public DictionaryDataField<int> MarkerId { get; } = new DictionaryDataField<int> { ElementLookup = FindMarker };
     public bool IsActive { get; set; }
 
     public List<CustomFieldDefinition> CustomFieldsDefinitions { get; set; } = new List<CustomFieldDefinition>();
 
     public IEnumerable<CustomFieldDefinition> GetCustomFieldsDefinitions() => CustomFieldsDefinitions;
 
-    public OperationResult New() => throw new NotImplementedException("filled by the host issue");
+    public OperationResult New()
+    {
+        var fresh = new Contractor { CustomFieldsDefinitions = CustomFieldsDefinitions, IsActive = true };
+        foreach (var field in typeof(Contractor).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            field.SetValue(this, field.GetValue(fresh));
+        return new OperationResult(false);
+    }
 
-    public OperationResult Read(int id) => throw new NotImplementedException("filled by the host issue");
+    public OperationResult Read(int id)
+    {
+        New();
+        var found = HostDb.Read("SELECT c.Shortcut, c.Name, c.Nip, c.Place, c.IsActive, c.MarkerId, e.Name AS MarkerName FROM SSCommon.STContractors c " +
+            "LEFT JOIN SSCommon.STElements e ON e.ElementId = c.MarkerId WHERE c.id = @id", r =>
+            {
+                Shortcut.Value = r["Shortcut"] as string;
+                Name.Value = r["Name"] as string;
+                Nip.Value = r["Nip"] as string;
+                MainAddress.Place.Value = r["Place"] as string;
+                IsActive = r["IsActive"] as bool? ?? true;
+                MarkerId.Value = r["MarkerId"] as int? ?? 0;
+                MarkerId.DisplayValue = r["MarkerName"] as string;
+                return true;
+            }, "@id", id).Any();
+        if (!found)
+            return new OperationResult(true, new[] { $"Nie znaleziono kontrahenta o identyfikatorze {id}." });
+        Id.Value = id;
+        return new OperationResult(false);
+    }
 
-    public OperationResult Update(bool ownTransaction = false) => throw new NotImplementedException("filled by the host issue");
+    // Inserts a new contractor (Id 0) or updates the row of Id.
+    public OperationResult Update(bool ownTransaction = false)
+    {
+        if (string.IsNullOrWhiteSpace(Shortcut.Value) || string.IsNullOrWhiteSpace(Name.Value))
+            return new OperationResult(true, new[] { "Kod i nazwa kontrahenta są wymagane." });
+        var values = new object[] { "@shortcut", Shortcut.Value, "@name", Name.Value, "@nip", Nip.Value, "@place", MainAddress.Place.Value,
+            "@isActive", IsActive, "@markerId", MarkerId.Value == 0 ? null : (object)MarkerId.Value, "@id", Id.Value };
+        try
+        {
+            Id.Value = HostDb.Run(c =>
+            {
+                if (Id.Value != 0)
+                {
+                    c.Command("UPDATE SSCommon.STContractors SET Shortcut = @shortcut, Name = @name, Nip = @nip, Place = @place, IsActive = @isActive, MarkerId = @markerId WHERE id = @id", values).ExecuteNonQuery();
+                    return Id.Value;
+                }
+                c.Command("INSERT INTO SSCommon.STContractors (Shortcut, Name, Nip, Place, IsActive, MarkerId) VALUES (@shortcut, @name, @nip, @place, @isActive, @markerId)", values).ExecuteNonQuery();
+                return (int)c.Command("SELECT MAX(id) FROM SSCommon.STContractors").ExecuteScalar();
+            });
+        }
+        catch (SqlException ex)
+        {
+            return new OperationResult(true, new[] { ex.Message });
+        }
+        return new OperationResult(false);
+    }
+
+    // STElements has no shortcut column: a marker's shortcut is its element id (0, no marker).
+    private static object FindMarker(int id) => id == 0 ? new CmnDictionaryElement { Shortcut = "0" } :
+        HostDb.Read("SELECT Name FROM SSCommon.STElements WHERE ElementId = @id", r => new CmnDictionaryElement { Id = id, Name = r["Name"] as string, Shortcut = id.ToString() }, "@id", id).FirstOrDefault();
 
     public DataField<T> GetCustomField<T>(string visibleName) => GetField(visibleName, () => new DataField<T>());
 
