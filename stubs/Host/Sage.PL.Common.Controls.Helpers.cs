@@ -35,7 +35,15 @@ public static class ExportDataHelper
     }
 }
 
+// Shows the wait cursor until disposed.
 public class WaitCursor : IDisposable
 {
-    public void Dispose() { }
+    private readonly System.Windows.Input.Cursor previous = System.Windows.Input.Mouse.OverrideCursor;
+
+    public WaitCursor()
+    {
+        System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+    }
+
+    public void Dispose() => System.Windows.Input.Mouse.OverrideCursor = previous;
 }
