@@ -77,14 +77,14 @@ namespace Sage.PL.Subjects.ApplicationLayer.Contractors.Services
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountInTaxPayerRegistry(int contractorId, int accountId, bool flatFile, DateTime checkDate)
         {
             var account = bankAccountsService.GetBankAccount(accountId);
-            return CheckAccount(contractorId, account.AccountNo, account, flatFile, checkDate, true);
+            return CheckAccount(contractorId, contractorsRepository.GetNip(contractorId), account.AccountNo, account, flatFile, checkDate, true);
         }
 
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountInTaxPayerRegistry(string contractorId, string accountNo, bool flatFile, DateTime checkDate)
         {
             var id = int.Parse(contractorId);
             var account = bankAccountsService.GetContractorBankAccounts(id).FirstOrDefault(a => Digits(a.AccountNo) == Digits(accountNo));
-            return CheckAccount(id, accountNo, account, flatFile, checkDate, true);
+            return CheckAccount(id, contractorsRepository.GetNip(id), accountNo, account, flatFile, checkDate, true);
         }
 
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountsInTaxPayerRegistry(int contractorId)
@@ -96,9 +96,10 @@ namespace Sage.PL.Subjects.ApplicationLayer.Contractors.Services
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountsInTaxPayerRegistry(int contractorId, bool flatFile, DateTime checkDate)
         {
             var accounts = bankAccountsService.GetContractorBankAccounts(contractorId);
+            var nip = contractorsRepository.GetNip(contractorId);
             var allOnList = accounts.Count > 0;
             foreach (var account in accounts)
-                allOnList &= CheckAccount(contractorId, account.AccountNo, account, flatFile, checkDate, false).ResultData;
+                allOnList &= CheckAccount(contractorId, nip, account.AccountNo, account, flatFile, checkDate, false).ResultData;
             return new ContractorSynchronizationResult<bool>(allOnList, DateTime.Now, null, AreNotCheckedTodayBankAccounts(contractorId));
         }
 
@@ -113,12 +114,11 @@ namespace Sage.PL.Subjects.ApplicationLayer.Contractors.Services
         }
 
         /// <summary>
-        /// Checks one account of the contractor's NIP, saves the check and sets the account's white-list flag and date
+        /// Checks one account of the contractor's NIP (read once by the caller), saves the check and sets the account's white-list flag and date
         /// (an account number the contractor has no account for is checked and saved only).
         /// </summary>
-        private ContractorSynchronizationResult<bool> CheckAccount(int contractorId, string accountNo, BankAccount account, bool flatFile, DateTime checkDate, bool withTodayFlag)
+        private ContractorSynchronizationResult<bool> CheckAccount(int contractorId, string nip, string accountNo, BankAccount account, bool flatFile, DateTime checkDate, bool withTodayFlag)
         {
-            var nip = contractorsRepository.GetNip(contractorId);
             var onList = flatFile
                 ? taxPayerRegistryService.CheckNipAccountInFlatFile(nip, accountNo, checkDate.Date)
                 : taxPayerRegistryService.CheckNipAccount(nip, accountNo, checkDate.Date);
