@@ -65,13 +65,27 @@ namespace Host.Services
             .ToList();
     }
 
+    // The elements (id, name) of the dictionaries that the metadata objects' dictionary fields use.
+    internal static class Dictionaries
+    {
+        public static IEnumerable<KeyValuePair<int, string>> Common(Guid dictionaryGuid) =>
+            new CmnDictionaryRepository().Get(dictionaryGuid).Elements.Select(e => new KeyValuePair<int, string>(e.Id, e.Name));
+
+        public static IEnumerable<KeyValuePair<int, string>> Trade(string dictionaryName) =>
+            ((List<TradeDictionaryElement>)new TradeDictionaryElementsService().GetElements(dictionaryName, null)).Select(e => new KeyValuePair<int, string>(e.Id, e.Shortcut));
+    }
+
+    // A contractor's note is a row of SSCommon.STContractorNotes.
     public class ContractorsNotesRepository : IContractorsNotesRepository
     {
-        private readonly Dictionary<int, string> notes = new();
+        public string GetElementNote(int elementId) =>
+            HostDb.Read("SELECT Note FROM SSCommon.STContractorNotes WHERE ContractorId = @id", r => r["Note"] as string, "@id", elementId).FirstOrDefault();
 
-        public string GetElementNote(int elementId) => notes.TryGetValue(elementId, out var note) ? note : null;
-
-        public void SaveElementNote(int elementId, string note) => notes[elementId] = note;
+        public void SaveElementNote(int elementId, string note) => HostDb.Run(c =>
+        {
+            c.Command("DELETE FROM SSCommon.STContractorNotes WHERE ContractorId = @id", "@id", elementId).ExecuteNonQuery();
+            return c.Command("INSERT INTO SSCommon.STContractorNotes (ContractorId, Note) VALUES (@id, @note)", "@id", elementId, "@note", note).ExecuteNonQuery();
+        });
     }
 
     // Data name -> guid of its tags dictionary.
