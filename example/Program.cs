@@ -2,9 +2,12 @@
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using Host.Services;
 using Lorvomex.Common.PrismLayer;
 using Sage.PL.App.Interfaces;
+using Sage.PL.App.Interfaces.DTO;
+using Sage.PL.Common.Controls;
 using Sage.PL.Common.Business.Interfaces.Contractors.Repositiories;
 using Sage.PL.Common.Business.Interfaces.Tags.Repositories;
 using Sage.PL.Common.Interfaces;
@@ -15,6 +18,7 @@ using Sage.PL.Database.Interfaces;
 using Sage.PL.Forte.Dictionaries.Interfaces.Repositories;
 using Sage.PL.Forte.Subjects.Module;
 using Sage.PL.Navigation.Interfaces;
+using Sage.PL.Subjects.Interfaces.Contractors.DTO;
 using Sage.PL.Users.Interfaces.Repositories;
 using Sage.PL.Users.Interfaces.Services;
 using Unity;
@@ -50,7 +54,8 @@ namespace Example
                 .RegisterSingleton<ICmnDictionaryRepository, CmnDictionaryRepository>()
                 .RegisterSingleton<ITradeDictionaryElementsService, TradeDictionaryElementsService>()
                 .RegisterSingleton<IContractorsNotesRepository, ContractorsNotesRepository>()
-                .RegisterSingleton<IMetadataDTOFactory, MetadataDTOFactory>();
+                .RegisterSingleton<IMetadataDTOFactory, MetadataDTOFactory>()
+                .RegisterSingleton<IWebViewOwinControlService, WebViewOwinControlService>();
 
             var subjects = container.Resolve<SubjectsSQLModule>();
             var contactPersons = container.Resolve<ForteContactPersonsModule>();
@@ -60,6 +65,17 @@ namespace Example
             contactPersons.OnInitialized(null);
             foreach (var module in modules.Modules.OfType<IPostInitializableModule>())
                 module.PostInitialize();
+
+            // The card indexes of saved registry checks, fed by the sources the module registered.
+            void AddCardIndex<T>(string title)
+            {
+                var item = new MenuItem { Header = title };
+                item.Click += (s, e) => shell.ShowViewAsync(() => new CardIndexControl(container, title, typeof(T), container.Resolve<ICardIndexQueryableSource<T>>().GetData),
+                    new OpenViewParams { ViewType = typeof(T).FullName, Title = title });
+                shell.AddMenuItem("MenuFile", item);
+            }
+            AddCardIndex<WhiteListChecksCardIndexDTO>("Sprawdzenia rachunków na białej liście");
+            AddCardIndex<VatPayerChecksCardIndexDTO>("Sprawdzenia statusu VAT");
 
             database.Open();
             login.LogOn();

@@ -48,10 +48,12 @@ public class CardIndexMenuOperation
     public CardIndexMenuOperation(string menuPath, KeyGesture gesture, ICommand command, int group, string toolbarPath, double order)
     {
         this.MenuPath = menuPath;
+        this.Gesture = gesture;
         this.Command = command;
     }
 
     public string MenuPath { get; }
+    public KeyGesture Gesture { get; }
     public ICommand Command { get; }
     public CardIndexOperationCommandParam CommandParameter { get; } = new CardIndexOperationCommandParam();
 }

@@ -3,7 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Sage.PL.Common.Controls;
 using Sage.PL.Common.Interfaces.CardIndex;
+using Sage.PL.App.Interfaces;
 using Sage.PL.Common.Interfaces.UserSettings;
 using Sage.PL.Navigation.Interfaces;
 
@@ -18,7 +23,8 @@ namespace Host.Services
 
         public void RegisterHandler(Func<OpenEditFormArgs, CardIndexViewOpenResult> handler, int priority) => handlers.Add((priority, handler));
 
-        // The highest priority first (equal ones in the order registered), until a handler claims the form.
+        // The highest priority first (equal ones in the order registered), until a handler claims the form; a form no
+        // handler claims is one of the host's own.
         public CardIndexViewOpenResult OpenForm(OpenEditFormArgs args)
         {
             foreach (var (_, handler) in handlers.OrderByDescending(h => h.Priority).ToList())
@@ -27,19 +33,52 @@ namespace Host.Services
                 if (result != null && result.Handled)
                     return result;
             }
-            return new CardIndexViewOpenResult(false);
+            Show(args.FormName, new[] { $"Formularz: {args.FormName}", $"Stan: {args.FormState}", $"Identyfikator: {args.ItemId}" }
+                .Concat(args.NamedParams.Select(p => $"{p.Key}: {p.Value}")));
+            return new CardIndexViewOpenResult(true);
         }
+
+        // The host's own form, in its plainest form: a modal window listing what the form was opened with.
+        internal static void Show(string title, IEnumerable<string> lines) =>
+            HostDialog.Show(new TextBlock { Text = string.Join(Environment.NewLine, lines), Margin = new Thickness(8) }, title, 400, Application.Current?.MainWindow);
+    }
+
+    // The web view of a form: the data name and item id, shown as the host's own forms are.
+    public class WebViewOwinControlService : IWebViewOwinControlService
+    {
+        public void ShowWebViewForm(string dataName, int itemId) =>
+            CardIndexFormsNavigator.Show(dataName, new[] { $"Widok WWW: {dataName}", $"Identyfikator: {itemId}" });
     }
 
     public class CardIndexMenuOperationsRegister : ICardIndexMenuOperationsRegister
     {
         public event EventHandler<MenuOperationsNeededEventArgs> MenuOperationsNeeded;
 
+        // The modules' operations, then the host's own print operation ("Toolbar~/!Print").
         public IList<CardIndexMenuOperation> GetMenuOperations(string cardIndexName)
         {
             var e = new MenuOperationsNeededEventArgs(cardIndexName);
             MenuOperationsNeeded?.Invoke(this, e);
+            e.MenuOperations.Add(new CardIndexMenuOperation("Toolbar~/!Print", null, new PrintCommand(cardIndexName), 0, "Toolbar/Print", 0D));
             return e.MenuOperations;
+        }
+
+        // Prints the rows of the card index shown under the name whose ids are in its parameter's sources.
+        private class PrintCommand : ICommand
+        {
+            private readonly string cardIndexName;
+
+            public PrintCommand(string cardIndexName)
+            {
+                this.cardIndexName = cardIndexName;
+            }
+
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+
+            public bool CanExecute(object parameter) => true;
+
+            public void Execute(object parameter) =>
+                CardIndexControl.Shown(cardIndexName)?.PrintRows((parameter as CardIndexOperationCommandParam)?.Sources?.OfType<int>().ToList() ?? new List<int>(), cardIndexName);
         }
     }
 
