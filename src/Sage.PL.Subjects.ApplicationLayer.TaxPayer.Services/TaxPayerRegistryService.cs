@@ -51,7 +51,7 @@ namespace Sage.PL.Subjects.ApplicationLayer.TaxPayer.Services
 
         /// <summary>
         /// The day's flat file is fetched once into the folder and read from there afterwards. It lists hashes of
-        /// day + NIP + account, hashed again as many times as its header says.
+        /// day + NIP + account, put through SHA-512 as many times in all as its header says (the first time over that text).
         /// </summary>
         public bool CheckNipAccountInFlatFile(string nip, string accountNo, DateTime date)
         {
@@ -64,7 +64,7 @@ namespace Sage.PL.Subjects.ApplicationLayer.TaxPayer.Services
             }
 
             var flatFile = JObject.Parse(File.ReadAllText(path));
-            var hash = Sha512(day + nip + Digits(accountNo));
+            var hash = day + nip + Digits(accountNo);
             for (var i = int.Parse((string)flatFile["naglowek"]["liczbaTransformacji"]); i > 0; i--)
                 hash = Sha512(hash);
             return flatFile["skrotyPodatnikowCzynnych"].Concat(flatFile["skrotyPodatnikowZwolnionych"]).Any(h => (string)h == hash);

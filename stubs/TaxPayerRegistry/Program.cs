@@ -93,12 +93,11 @@ object FlatFile(string day)
     };
 }
 
-// SHA-512 (lowercase hex) of yyyyMMdd+nip+account, then SHA-512 of the hex string, liczbaTransformacji more times.
+// SHA-512 (lowercase hex) applied liczbaTransformacji times in all: first to yyyyMMdd+nip+account, then to the hex string.
 string Hash(string s)
 {
-    var h = Sha512Hex(s);
-    for (var i = 0; i < data.LiczbaTransformacji; i++) h = Sha512Hex(h);
-    return h;
+    for (var i = 0; i < data.LiczbaTransformacji; i++) s = Sha512Hex(s);
+    return s;
 }
 
 static string Sha512Hex(string s) => Convert.ToHexStringLower(SHA512.HashData(Encoding.UTF8.GetBytes(s)));
