@@ -196,8 +196,9 @@ public class Contractor
     {
         if (string.IsNullOrWhiteSpace(Shortcut.Value) || string.IsNullOrWhiteSpace(Name.Value))
             return new OperationResult(true, new[] { "Kod i nazwa kontrahenta są wymagane." });
-        var columns = Columns().Select(c => c.Column).Concat(new[] { "IsActive" }).ToList();
-        var values = Columns().SelectMany(c => new[] { "@" + c.Column, c.Field.Stored }).Concat(new object[] { "@IsActive", IsActive, "@id", Id.Value }).ToArray();
+        var fields = Columns();
+        var columns = fields.Select(c => c.Column).Concat(new[] { "IsActive" }).ToList();
+        var values = fields.SelectMany(c => new[] { "@" + c.Column, c.Field.Stored }).Concat(new object[] { "@IsActive", IsActive, "@id", Id.Value }).ToArray();
         var customValues = GetCustomFieldsDefinitions().Where(d => customFields.ContainsKey(d.VisibleName))
             .Select(d => (d.Id, Value: ((IFieldValue)customFields[d.VisibleName]).Stored)).ToList();
         try

@@ -149,7 +149,8 @@ public class CardIndexControl : ContentControl, IExport
         var contextMenu = new ContextMenu();
         var operations = container.IsRegistered<ICardIndexMenuOperationsRegister>()
             ? container.Resolve<ICardIndexMenuOperationsRegister>().GetMenuOperations(cardIndexName) : new List<CardIndexMenuOperation>();
-        foreach (var plugin in container.ResolveAll<CardIndexCommandPlugin>().Where(p => p.DataType == dataType))
+        var plugins = container.ResolveAll<CardIndexCommandPlugin>().ToList();
+        foreach (var plugin in plugins.Where(p => p.DataType == dataType))
         {
             if (plugin.MenuName != null)
             {
@@ -173,7 +174,7 @@ public class CardIndexControl : ContentControl, IExport
             foreach (var gesture in plugin.Gestures ?? new InputGesture[0])
                 Bind(plugin.Command, gesture, commandParam);
         }
-        var chooser = container.ResolveAll<CardIndexCommandPlugin>().FirstOrDefault(p => p.DataType == taggedDataType && p.CardIndexName != null && p.Name != null);
+        var chooser = plugins.FirstOrDefault(p => p.DataType == taggedDataType && p.CardIndexName != null && p.Name != null);
         var tagRepositoryType = typeof(ICardIndexTagRepository<>).MakeGenericType(taggedDataType ?? typeof(object));
         if (chooser != null && container.IsRegistered(tagRepositoryType) && container.Resolve<ICachedTagsRepository>() is CachedTagsRepository tags
             && tags.Tags.TryGetValue(taggedDataType.Name, out var tagsDictionary))
