@@ -12,6 +12,7 @@ using Sage.PL.Common.Interfaces;
 using Sage.PL.Common.Interfaces.CardIndex;
 using Sage.PL.Common.Interfaces.UserSettings;
 using Sage.PL.Common.Module.Helpers;
+using Sage.PL.Forte.Subjects.DAL;
 using Sage.PL.Forte.Subjects.DAL.Sources;
 using Sage.PL.Navigation.Interfaces;
 using Lorvomex.Common;
@@ -332,6 +333,11 @@ namespace Sage.PL.Forte.Subjects.Module
 
         private void RemoveContactExecuted(object sender, ExecutedRoutedEventArgs e)
         {
+            var param = e.Parameter as CardIndexCommandParam;
+
+            if (param != null)
+                foreach (var id in param.Sources)
+                    SqlQuery.Execute("DELETE FROM SSCommon.STContactPersons WHERE id = @id", "@id", id);
         }
 
         private void CanExecuteChangeOwnerForContacts(object sender, CanExecuteRoutedEventArgs e)
@@ -373,6 +379,12 @@ namespace Sage.PL.Forte.Subjects.Module
                 _showMessage.Value.ShowWarning("Użytkownik '" + _loginService.Value.CurrentUser.Login + "' nie ma prawa do anonimizacji danych.");
                 return;
             }
+
+            var param = e.Parameter as CardIndexCommandParam;
+
+            if (param != null)
+                foreach (var id in param.Sources)
+                    SqlQuery.Execute("UPDATE SSCommon.STContactPersons SET FirstName = NULL, SurName = NULL, Telephone = NULL, Email = NULL WHERE id = @id", "@id", id);
         }
 
         private void CanExecuteAddActivityContact(object sender, CanExecuteRoutedEventArgs e)
