@@ -205,6 +205,7 @@ namespace Sage.PL.Forte.Subjects.Module
         {
             // The cache is created anew for each opened database, so permission answers never
             // carry over from one database to another.
+            permisionsCache?.Dispose();
             permisionsCache = new MemoryCache($"{nameof(SubjectsSQLModule)}.PermisionsCache");
             permissionsRepository.Value.PermissionsChanged += PermissionsRepository_PermissionsChanged;
         }
@@ -214,6 +215,7 @@ namespace Sage.PL.Forte.Subjects.Module
             // Only changes that concern the logged-in user throw away the cached answers.
             if (e.UsersChangedPermissionsDictionary.ContainsKey(loginService.Value.CurrentUser.Id))
             {
+                permisionsCache.Dispose();
                 permisionsCache = new MemoryCache($"{nameof(SubjectsSQLModule)}.PermisionsCache");
             }
         }
@@ -222,6 +224,7 @@ namespace Sage.PL.Forte.Subjects.Module
         {
             // After the database closes, VerifyAccess throws on the null cache and its catch
             // returns false, so every check is denied until a database is open again.
+            permisionsCache?.Dispose();
             permisionsCache = null;
             permissionsRepository.Value.PermissionsChanged -= PermissionsRepository_PermissionsChanged;
         }
