@@ -287,7 +287,7 @@ namespace Sage.PL.Forte.Subjects.Module
         private CardIndexViewOpenResult ShowSelectContractorBankAccountView(int contractorId, FormState formState)
         {
             // The account list is editable unless the form is opened for viewing only.
-            var form = new AccountsLinkForm(new CIdentifier(contractorId, Guid.Empty), null, true, formState != FormState.View);
+            using var form = new AccountsLinkForm(new CIdentifier(contractorId, Guid.Empty), null, true, formState != FormState.View);
 
             // The owner window is looked up again on every call, because it may have been
             // registered after PostInitialize ran.
