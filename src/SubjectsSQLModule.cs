@@ -551,11 +551,11 @@ namespace Sage.PL.Forte.Subjects.Module
 
             container.RegisterCommandPlugin<WhiteListChecksCardIndexDTO>("Odśwież", "RefreshIcon2", CardIndexGridControlCommands.Refresh);
             container.RegisterCommandPlugin<WhiteListChecksCardIndexDTO>("Wydruki", "PrintIcon", WhiteListChecksUICommands.Print, () => true, () => false, new KeyGesture(Key.P, ModifierKeys.Control));
-            container.RegisterCommandPlugin<WhiteListChecksCardIndexDTO>("Export do Excela", "ExcelIcon", WhiteListChecksUICommands.ExportToExcel, () => true, () => false, new KeyGesture(Key.P, ModifierKeys.Control));
+            container.RegisterCommandPlugin<WhiteListChecksCardIndexDTO>("Export do Excela", "ExcelIcon", WhiteListChecksUICommands.ExportToExcel, () => true, () => false, new KeyGesture(Key.E, ModifierKeys.Control));
 
             container.RegisterCommandPlugin<VatPayerChecksCardIndexDTO>("Wydruki", "PrintIcon", VatPayerChecksUICommands.Print, () => true, () => false, new KeyGesture(Key.P, ModifierKeys.Control));
             container.RegisterCommandPlugin<VatPayerChecksCardIndexDTO>("Odśwież", "RefreshIcon2", CardIndexGridControlCommands.Refresh);
-            container.RegisterCommandPlugin<VatPayerChecksCardIndexDTO>("Export do Excela", "ExcelIcon", VatPayerChecksUICommands.ExportToExcel, () => true, () => false, new KeyGesture(Key.P, ModifierKeys.Control));
+            container.RegisterCommandPlugin<VatPayerChecksCardIndexDTO>("Export do Excela", "ExcelIcon", VatPayerChecksUICommands.ExportToExcel, () => true, () => false, new KeyGesture(Key.E, ModifierKeys.Control));
 
         }
         #endregion
