@@ -818,9 +818,10 @@ namespace Sage.PL.Forte.Subjects.Module
                     if (openFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.Cancel)
                     {
                         var path = new FileInfo(openFileDialog.FileName);
-                        // Although the dialog offers CSV, only .xls and .xlsx files are read; any
-                        // other file is ignored without a message.
-                        if (path.Extension == ".xls" || path.Extension == ".xlsx")
+                        // The extensions the dialog offers are read in any letter case; any other
+                        // file is ignored without a message.
+                        var extension = path.Extension.ToLowerInvariant();
+                        if (extension == ".xls" || extension == ".xlsx" || extension == ".csv")
                         {
                             using (var stream = File.Open(openFileDialog.FileName, FileMode.Open, FileAccess.Read))
                             {
@@ -1046,7 +1047,7 @@ namespace Sage.PL.Forte.Subjects.Module
             List<ImportMapping> importMapping = new List<ImportMapping>();
             IOperationProgressService opProgress = container.Resolve<IOperationProgressService>();
 
-            using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
+            using (IExcelDataReader reader = Path.GetExtension(stream.Name).Equals(".csv", StringComparison.OrdinalIgnoreCase) ? ExcelReaderFactory.CreateCsvReader(stream) : ExcelReaderFactory.CreateReader(stream))
             {
                 // The first row is read as headers; columns with no header are given the prefix so
                 // CreateImportFieldsList can drop them.
