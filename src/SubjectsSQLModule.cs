@@ -833,6 +833,8 @@ namespace Sage.PL.Forte.Subjects.Module
             }
             catch (Exception ex)
             {
+                // An import stopped by an exception turns the shell's progress indicator off here.
+                container.Resolve<IOperationProgressService>().IsOperationInProgress = false;
                 showMessage.Value.ShowError(ex.Message);
             }
         }
@@ -1736,6 +1738,7 @@ namespace Sage.PL.Forte.Subjects.Module
                         catch (DuplicateNameException dnex)
                         {
                             Trace.WriteLine(dnex.Message);
+                            opProgress.IsOperationInProgress = false;
                             showMessage.Value.ShowError("Eksport danych do Excela nie powiódł się.\n" +
                                 "W kartotece znajduje się już pole o nazwie '" + cfd.VisibleName + "'.\n" +
                                 "Zmień nazwę pola własnego.");
@@ -1849,6 +1852,7 @@ namespace Sage.PL.Forte.Subjects.Module
                 catch (Exception ex)
                 {
                     Trace.WriteLine(ex.Message);
+                    opProgress.IsOperationInProgress = false;
                     showMessage.Value.ShowError("Eksport danych do Excela nie powiódł się.\n" + ex.Message);
                     return;
                 }
