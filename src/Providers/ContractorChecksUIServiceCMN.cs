@@ -49,13 +49,13 @@ namespace Sage.PL.Forte.Subjects.Module.Providers
 
         public IList<ContractorSynchronizationResultCMN<bool>> CheckContractorBankAccountsInTaxPayersRegistry(IList<KeyValuePair<int, string>> contractorIdAccountPairs)
         {
-            var cslistTmp = contractorChecksUIService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs);
+            var results = contractorChecksUIService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs);
             // A cancelled dialog gives null, not an empty list, so the two cases stay
             // distinguishable.
-            if (cslistTmp == null) return null;
+            if (results == null) return null;
             var list = new List<ContractorSynchronizationResultCMN<bool>>();
             // Results are copied one to one in the same order as the service returned them.
-            foreach (var item in cslistTmp)
+            foreach (var item in results)
                 list.Add(new ContractorSynchronizationResultCMN<bool>(item.ResultData, item.BankAccountNumber, item.AreNotCheckedTodayBankAccounts, item.CheckTime));
             return list;
         }

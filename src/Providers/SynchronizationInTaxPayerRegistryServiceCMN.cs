@@ -39,11 +39,11 @@ namespace Sage.PL.Forte.Subjects.Module.Providers
 
         public IList<ContractorSynchronizationResultCMN<bool>> CheckContractorBankAccountsInTaxPayersRegistry(IList<KeyValuePair<int, string>> contractorIdAccountPairs)
         {
-            IList<Sage.PL.Subjects.Interfaces.Contractors.DTO.ContractorSynchronizationResult<bool>> cslistTmp = contractorsSynchronizationService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs);
+            IList<Sage.PL.Subjects.Interfaces.Contractors.DTO.ContractorSynchronizationResult<bool>> results = contractorsSynchronizationService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs);
             // Null is kept distinct from an empty list for callers.
-            if (cslistTmp == null) return null;
+            if (results == null) return null;
             var list = new List<ContractorSynchronizationResultCMN<bool>>();
-            foreach (var item in cslistTmp)
+            foreach (var item in results)
                 list.Add(new ContractorSynchronizationResultCMN<bool>(item.ResultData, item.BankAccountNumber, item.AreNotCheckedTodayBankAccounts, item.CheckTime));
             return list;
         }

@@ -73,14 +73,14 @@ namespace Sage.PL.Forte.Subjects.Module.Services
 
             // The dialog edits a fresh view model seeded with the last day, so cancelling leaves
             // the shared day unchanged.
-            var cmrivm = new CheckContractorStatusInTaxPayerRegistryOptionsViewModel();
-            cmrivm.VerificationDay = _VerificationDay;
-            var view = new CheckContractorStatusInTaxPayerRegistryOptionsView(cmrivm);
+            var optionsViewModel = new CheckContractorStatusInTaxPayerRegistryOptionsViewModel();
+            optionsViewModel.VerificationDay = _VerificationDay;
+            var view = new CheckContractorStatusInTaxPayerRegistryOptionsView(optionsViewModel);
             if (shellNavigator.ShowDialog(view, "Weryfikacja statusu podatnika", WindowLayoutType.PopupMedium) == true)
             {
                 // Only the date part is kept, so a day picked as 2024-03-05 14:30 is stored and
                 // returned as 2024-03-05 00:00.
-                return _VerificationDay = cmrivm.VerificationDay.Date;
+                return _VerificationDay = optionsViewModel.VerificationDay.Date;
             }
             else
                 return null;
@@ -93,28 +93,28 @@ namespace Sage.PL.Forte.Subjects.Module.Services
             // Stay null outside the accounting and HR modules, which makes the save step below
             // skip persisting the choice there.
             Sage.PL.Common.Interfaces.UserSettings.Category settings = null;
-            ContractorBankAccountsVerification cbavSection = null;
+            ContractorBankAccountsVerification verificationSection = null;
             //for all the same option for all - usersettings only for FK and HR system
-            var ibmcc = IsBusinessModuleContextCall();
-            if (ibmcc)
+            var isBusinessModuleContextCall = IsBusinessModuleContextCall();
+            if (isBusinessModuleContextCall)
             {
                 settings = userSettingsService.GetApplicationUserSettings();
                 if (settings != null)
                 {
-                    cbavSection = settings.GetSection<ContractorBankAccountsVerification>();
-                    if (cbavSection != null)
+                    verificationSection = settings.GetSection<ContractorBankAccountsVerification>();
+                    if (verificationSection != null)
                     {
                         // Online and flat-file flags are both derived from one stored method, so
                         // at most one of them is true after loading.
-                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.OnlineService = cbavSection.VerificationMethod == BankAccountVerification.WebService;
-                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.FlatFile = cbavSection.VerificationMethod == BankAccountVerification.FlatFile;
-                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.DontShowThisDialog = cbavSection.DoNotShowDialogWithOptions;
+                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.OnlineService = verificationSection.VerificationMethod == BankAccountVerification.WebService;
+                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.FlatFile = verificationSection.VerificationMethod == BankAccountVerification.FlatFile;
+                        _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.DontShowThisDialog = verificationSection.DoNotShowDialogWithOptions;
                     }
                 }
             }
             // The "don't show again" option is offered only where it can be saved in user
             // settings.
-            _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.IsDontShowThisDialogVisible = ibmcc;
+            _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.IsDontShowThisDialogVisible = isBusinessModuleContextCall;
             // An explicit configure request always shows the dialog, even when the user chose to
             // hide it.
             if (configure || !_CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.DontShowThisDialog)
@@ -124,11 +124,11 @@ namespace Sage.PL.Forte.Subjects.Module.Services
                 {
                     // Settings are written only when a section was loaded; otherwise the choice
                     // lives only in the static view model.
-                    if(cbavSection != null)
+                    if(verificationSection != null)
                     {
 						// Any state where online is not selected is stored as flat file.
-						cbavSection.VerificationMethod.Value = _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.OnlineService ? BankAccountVerification.WebService : BankAccountVerification.FlatFile;
-						cbavSection.DoNotShowDialogWithOptions.Value = _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.DontShowThisDialog;
+						verificationSection.VerificationMethod.Value = _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.OnlineService ? BankAccountVerification.WebService : BankAccountVerification.FlatFile;
+						verificationSection.DoNotShowDialogWithOptions.Value = _CheckContractorBankAccounstInTaxPayerRegistryOptionsViewModel.DontShowThisDialog;
                         userSettingsService.Save(settings);
                     }                   
                 }
@@ -149,53 +149,53 @@ namespace Sage.PL.Forte.Subjects.Module.Services
         public ContractorSynchronizationResult<TaxPayerDataDTO> CheckContractorStatusInTaxPayerRegistry(string nip, int? contractorId, DateTime? validAt)
         {
             if (validAt.HasValue == false) validAt = _ConfigureCheckContractorStatusInTaxPayerRegistry();
-            ContractorSynchronizationResult<TaxPayerDataDTO> resultTmp = null;
+            ContractorSynchronizationResult<TaxPayerDataDTO> result = null;
             if (validAt.HasValue)
             {
-                resultTmp = contractorsSynchronizationService.GetContractorDataFromTaxPayerRegistry(nip, validAt);
+                result = contractorsSynchronizationService.GetContractorDataFromTaxPayerRegistry(nip, validAt);
                 // The result is saved even when contractorId is null; handling of that case is
                 // left to the synchronization service.
-                contractorsSynchronizationService.SaveInTaxPayerStatusChecksRepository(contractorId, resultTmp);
+                contractorsSynchronizationService.SaveInTaxPayerStatusChecksRepository(contractorId, result);
             }
 
-            return resultTmp;
+            return result;
 
         }
 
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountsInTaxPayerRegistry(int contractorId)
         {
-            ContractorSynchronizationResult<bool> resultTmp = null;
+            ContractorSynchronizationResult<bool> result = null;
             // Null means the user cancelled the options dialog, and then no check runs and null is
             // returned.
-            var ccbtpro = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
-            if(ccbtpro != null)
+            var options = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
+            if(options != null)
             {
                 // The check is always made for the current time; only the online/flat-file choice
                 // comes from the options.
-                resultTmp = contractorsSynchronizationService.CheckContractorBankAccountsInTaxPayerRegistry(contractorId, ccbtpro.FlatFile, DateTime.Now);
+                result = contractorsSynchronizationService.CheckContractorBankAccountsInTaxPayerRegistry(contractorId, options.FlatFile, DateTime.Now);
             }
-            return resultTmp;
+            return result;
         }
 
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountInTaxPayerRegistry(int contractorId, int accountId)
         {
-            ContractorSynchronizationResult<bool> resultTmp = null;
-            var ccbtpro = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
-            if (ccbtpro != null)
+            ContractorSynchronizationResult<bool> result = null;
+            var options = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
+            if (options != null)
             {
-                resultTmp = contractorsSynchronizationService.CheckContractorBankAccountInTaxPayerRegistry(contractorId, accountId, ccbtpro.FlatFile, DateTime.Now);
+                result = contractorsSynchronizationService.CheckContractorBankAccountInTaxPayerRegistry(contractorId, accountId, options.FlatFile, DateTime.Now);
             }
-            return resultTmp;
+            return result;
         }
         public ContractorSynchronizationResult<bool> CheckContractorBankAccountInTaxPayerRegistry(string contractorId, string accountNo)
         {
-            ContractorSynchronizationResult<bool> resultTmp = null;
-            var ccbtpro = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
-            if (ccbtpro != null)
+            ContractorSynchronizationResult<bool> result = null;
+            var options = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
+            if (options != null)
             {
-                resultTmp = contractorsSynchronizationService.CheckContractorBankAccountInTaxPayerRegistry(contractorId, accountNo, ccbtpro.FlatFile, DateTime.Now);
+                result = contractorsSynchronizationService.CheckContractorBankAccountInTaxPayerRegistry(contractorId, accountNo, options.FlatFile, DateTime.Now);
             }
-            return resultTmp;
+            return result;
         }
         /// <summary>
         /// All pairs are checked with a single options choice, so the dialog appears at most once
@@ -203,13 +203,13 @@ namespace Sage.PL.Forte.Subjects.Module.Services
         /// </summary>
         public IList<ContractorSynchronizationResult<bool>> CheckContractorsBankAccountsInTaxPayersRegistry(IList<KeyValuePair<int, string>> contractorIdAccountPairs)
         {
-            IList<ContractorSynchronizationResult<bool>> resultTmp = null;
-            var ccbtpro = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
-            if (ccbtpro != null)
+            IList<ContractorSynchronizationResult<bool>> result = null;
+            var options = _ConfigureCheckContractorBankAccountInTaxPayerRegistry();
+            if (options != null)
             {
-                resultTmp = contractorsSynchronizationService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs, ccbtpro.FlatFile, DateTime.Now);
+                result = contractorsSynchronizationService.CheckContractorsBankAccountsInTaxPayersRegistry(contractorIdAccountPairs, options.FlatFile, DateTime.Now);
             }
-            return resultTmp;
+            return result;
         }
 
         /// <summary>
