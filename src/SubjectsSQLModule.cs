@@ -184,7 +184,7 @@ namespace Sage.PL.Forte.Subjects.Module
         {
             if (CommonRegistration.ThreadSafeIsRegistered<ICachedTagsRepository>(container))
             {
-                container.Resolve<ICachedTagsRepository>().RegisterTags("Contractor", new Guid("4EFBA075-F67F-427A-BB3A-F98CEAF63101"));
+                container.Resolve<ICachedTagsRepository>().RegisterTags("Contractor", ContractorMarkerDictionaryGuid);
 
                 string changeMarker = isHMFApplication ? HMF_FileOperations.ChangeMarker : null;
 
@@ -921,11 +921,11 @@ namespace Sage.PL.Forte.Subjects.Module
         int GetPaymentFormId(List<Sage.PL.Common.Metadata.API.DTO.TradeDictionaryElement> paymentForms, string paymentFormName)
         {
             int paymentFormId = 0;
-            foreach (var pofNode in paymentForms)
+            foreach (var paymentForm in paymentForms)
             {
-                if ((pofNode as Sage.PL.Common.Metadata.API.DTO.TradeDictionaryElement).Shortcut == paymentFormName)
+                if (paymentForm.Shortcut == paymentFormName)
                 {
-                    paymentFormId = (pofNode as Sage.PL.Common.Metadata.API.DTO.TradeDictionaryElement).Id;
+                    paymentFormId = paymentForm.Id;
                     break;
                 }
             }
@@ -999,10 +999,10 @@ namespace Sage.PL.Forte.Subjects.Module
 
             // dodawanie wymiarów użytkownika do listy właściwości
 
-            var cfdty = container.Resolve<IMetadataDTOFactory>().Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
+            var emptyContractor = container.Resolve<IMetadataDTOFactory>().Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
 
             // Read-only custom fields are left out, so they cannot be chosen for import.
-            List<CustomFieldDefinition> userCustomFieldsDefinitions = cfdty.GetCustomFieldsDefinitions().Where(d => !d.IsReadOnly).ToList();
+            List<CustomFieldDefinition> userCustomFieldsDefinitions = emptyContractor.GetCustomFieldsDefinitions().Where(d => !d.IsReadOnly).ToList();
 
             foreach (CustomFieldDefinition cfd in userCustomFieldsDefinitions)
             {
@@ -1067,7 +1067,7 @@ namespace Sage.PL.Forte.Subjects.Module
                 if (importMappingWindow.ShowImportWindow() == MessageResult.OK)
                 {
                     importMapping = importMappingWindow.GetImportMappingList();
-                    using (var wc = new WaitCursor())
+                    using (new WaitCursor())
                     {
                         if (importMappingWindow.MappingExists())
                         {
@@ -1077,7 +1077,7 @@ namespace Sage.PL.Forte.Subjects.Module
                             var cmnDictionaryRepository = container.Resolve<ICmnDictionaryRepository>();
                             var markersDict = cmnDictionaryRepository.Get(ContractorMarkerDictionaryGuid).Elements.ToList();
                             var kindsDict = cmnDictionaryRepository.Get(ContractorKindsDictionaryGuid).Elements.ToList();
-                            var curencyDict = cmnDictionaryRepository.Get(CurrenciesDictGuid).Elements.ToList();
+                            var currencyDict = cmnDictionaryRepository.Get(CurrenciesDictGuid).Elements.ToList();
                             var tradeDictionaryElementsService = container.Resolve<ITradeDictionaryElementsService>();
                             var paymentRegisters = tradeDictionaryElementsService.GetElements("PaymentRegistries", null) as List<Sage.PL.Common.Metadata.API.DTO.TradeDictionaryElement>;
                             var paymentForms = tradeDictionaryElementsService.GetElements("PaymentForms", null) as List<Sage.PL.Common.Metadata.API.DTO.TradeDictionaryElement>;
@@ -1087,16 +1087,16 @@ namespace Sage.PL.Forte.Subjects.Module
                             opProgress.Minimum = 0;
                             opProgress.Maximum = dataTable.Rows.Count;
 
-                            IMetadataDTOFactory m_dtoFactory = container.Resolve<IMetadataDTOFactory>();
-                            Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor tempContr = m_dtoFactory.Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
+                            IMetadataDTOFactory dtoFactory = container.Resolve<IMetadataDTOFactory>();
+                            Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor templateContractor = dtoFactory.Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
                             // The template is created once; if that fails the import stops before
                             // any row is touched.
-                            if (tempContr.New().IsError)
+                            if (templateContractor.New().IsError)
                             {
                                 throw new Exception("Błąd tworzenia nowego kontrahenta.");
                             }
 
-                            var userCustomFieldsDefinitions = tempContr.GetCustomFieldsDefinitions().Where(d => !d.IsReadOnly).ToList();
+                            var userCustomFieldsDefinitions = templateContractor.GetCustomFieldsDefinitions().Where(d => !d.IsReadOnly).ToList();
 
                             // One pass per sheet row; each row is saved on its own, so a failing
                             // row adds an error and the loop goes on with the next, while an
@@ -1106,7 +1106,7 @@ namespace Sage.PL.Forte.Subjects.Module
                             {
                                 // Every row starts from a clone of the template created once
                                 // above, so values set for one row never carry over to the next.
-                                var contractor = m_dtoFactory.Clone<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>(tempContr);
+                                var contractor = dtoFactory.Clone<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>(templateContractor);
                                 contractorWarnings.Clear();
 
                                 object shortcut = null;
@@ -1282,7 +1282,7 @@ namespace Sage.PL.Forte.Subjects.Module
                                         }
                                         else if (importField.DatabaseField == "LimitCurrency")
                                         {
-                                            SetLimitCurrency(contractor, curencyDict, dataToImport.ToString().Trim(), contractorWarnings);
+                                            SetLimitCurrency(contractor, currencyDict, dataToImport.ToString().Trim(), contractorWarnings);
                                         }
                                         else if (importField.DatabaseField == "LimitValue")
                                         {
@@ -1357,12 +1357,12 @@ namespace Sage.PL.Forte.Subjects.Module
                                                     // dictionary field; the cell must match an element
                                                     // name (case-insensitive, trimmed) and the canonical
                                                     // name is stored.
-                                                    var KindGuid = customField.ElementKindGuid ?? Guid.Empty;
-                                                    if (KindGuid != Guid.Empty)
+                                                    var kindGuid = customField.ElementKindGuid ?? Guid.Empty;
+                                                    if (kindGuid != Guid.Empty)
                                                     {
                                                         bool exist = false;
                                                         var cf = contractor.GetDictionaryCustomField<int>(customField.VisibleName);
-                                                        foreach (var record in cmnDictionaryRepository.Get(KindGuid).Elements.ToList())
+                                                        foreach (var record in cmnDictionaryRepository.Get(kindGuid).Elements.ToList())
                                                         {
                                                             if (record.Name.Trim().ToLower() == dataToImport.ToString().Trim().ToLower())
                                                             {
@@ -1471,7 +1471,7 @@ namespace Sage.PL.Forte.Subjects.Module
                                                         {
                                                             var type = dataToImport.GetType();
                                                             var text = dataToImport.ToString();
-                                                            var tmp = contractor.GetCustomField<string>(customField.VisibleName);
+                                                            var textField = contractor.GetCustomField<string>(customField.VisibleName);
                                                             // The reader returns Excel date cells as DateTime;
                                                             // they are turned into short date text so a text
                                                             // custom field does not receive the full date and
@@ -1479,7 +1479,7 @@ namespace Sage.PL.Forte.Subjects.Module
                                                             if (type == typeof(DateTime))
                                                                 if (DateTime.TryParse(dataToImport.ToString(), out DateTime result))
                                                                     text = result.ToShortDateString();
-                                                            tmp.Value = text;
+                                                            textField.Value = text;
                                                         }
                                                     }
                                                 }
@@ -1694,8 +1694,8 @@ namespace Sage.PL.Forte.Subjects.Module
                     dt.Columns.Add("Aktywność", typeof(bool));
                     dt.Columns.Add("Notatka", typeof(string));
 
-                    var m_dtoFactory = container.Resolve<IMetadataDTOFactory>();
-                    var contractor = m_dtoFactory.Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
+                    var dtoFactory = container.Resolve<IMetadataDTOFactory>();
+                    var contractor = dtoFactory.Empty<Sage.PL.Common.Business.Interfaces.Metadata.DTO.Contractor>();
                     List<CustomFieldDefinitionWrapper> customFieldDefinitions = contractor.GetCustomFieldsDefinitions().Where(d => !d.IsReadOnly).Select(cfd => new CustomFieldDefinitionWrapper()
                     {
                         Id = cfd.Id,
