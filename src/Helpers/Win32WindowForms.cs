@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace Sage.PL.Forte.Subjects.Module.Helpers
 {
     /// <summary>
-    /// Implementation of IWin32Windows - inteface for window handler system-windows based - used in WinForms 
+    /// Implementation of IWin32Window - the Windows Forms interface for a window handle 
     /// </summary>
     public class Win32WindowForms : IWin32Window
     {
@@ -17,7 +17,7 @@ namespace Sage.PL.Forte.Subjects.Module.Helpers
 
         #endregion
 
-        #region Implementation IWin32Windows
+        #region Implementation IWin32Window
 
         /// <summary>
         /// The setter lets the handle be replaced after construction; nothing checks that it points
