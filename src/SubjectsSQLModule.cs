@@ -400,10 +400,10 @@ namespace Sage.PL.Forte.Subjects.Module
                 return;
             }
 
-            var ie = par.GetInterface<IExport>();
-            if (ie != null && VerifyAccess(ContractorOperations.ExportContractors))
+            var exportHandler = par.GetInterface<IExport>();
+            if (exportHandler != null && VerifyAccess(ContractorOperations.ExportContractors))
             {
-                ie.ExportGridDataToExcel();
+                exportHandler.ExportGridDataToExcel();
             }
         }
 
